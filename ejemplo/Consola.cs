@@ -39,12 +39,13 @@ public class Consola
     {
         try
         {
-            linea = linea.Trim();
+            // A trailing space after the member gives an empty value
+            linea = linea.TrimStart().TrimEnd('\r', '\n');
             if (linea.StartsWith("esperar "))
             {
                 correr(float.Parse(linea.Substring(8), CultureInfo.InvariantCulture));
             }
-            else if (linea != "")
+            else if (linea.Trim() != "")
             {
                 orden(linea);
             }

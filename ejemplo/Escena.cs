@@ -116,7 +116,7 @@ public static class Escena
         GameObject ruleta = objeto("ruleta", null, false);
         Rigidbody cuerpo = ruleta.AddComponent<Rigidbody>();
         cuerpo.angularDrag = 0.3f;
-        quesitoScript.TiposQueso[] tipos = { quesitoScript.TiposQueso.MasConsonante, quesitoScript.TiposQueso.Random, quesitoScript.TiposQueso.MenosVocal,
+        quesitoScript.TiposQueso[] tipos = { quesitoScript.TiposQueso.Random, quesitoScript.TiposQueso.MasConsonante, quesitoScript.TiposQueso.MenosVocal,
             quesitoScript.TiposQueso.Comodin, quesitoScript.TiposQueso.Random, quesitoScript.TiposQueso.MasVocal,
             quesitoScript.TiposQueso.MenosConsonante, quesitoScript.TiposQueso.Random, quesitoScript.TiposQueso.Wild };
         quesitoScript[] quesos = new quesitoScript[tipos.Length];

@@ -78,7 +78,7 @@ public class loginScript : MonoBehaviour
     private static short minimoContrasena = 6;
     // Expresión regular para poder rechazar nombre de usuarios con caracteres como '|','<',',' que pueden ser problemáticos en la BBDD
     // usado también para CODIGOS
-    public static string USUARIO_DENEGADOS = "[^ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789-_]";
+    public static string USUARIO_DENEGADOS = "[^ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789_-]";
     // Expresión regular para el formato de los IDs de panel
     public static string NUMEROS_PERMITIDOS = "^[0123456789]+-[0123456789]{2}$";
 
