@@ -72,7 +72,7 @@ public class Consola
         }
     }
 
-    static IEnumerable<Component> componentes(GameObject g)
+    public static IEnumerable<Component> componentes(GameObject g)
     {
         return g.GetComponents<Component>().Concat(g.transform.Cast<Transform>().SelectMany(h => componentes(h.gameObject)));
     }

@@ -201,7 +201,9 @@ public class sensorScript : MonoBehaviour
 {
     public indicadorScript indicador;
     public quesitoScript[] quesos;
-    int actual = -1;
+    // The index of the quesito under the pointer, -1 until the wheel shows
+    [HideInInspector]
+    public int actual = -1;
 
     void OnEnable()
     {

@@ -55,11 +55,8 @@ public class Juego : IDisposable
 
     public bool sigue(string linea) => consola.ejecutar(linea);
 
-    public static T de<T>(string objeto) => Motor.Raices.Concat(Motor.Raices.SelectMany(hijos))
-        .First(g => g.name == objeto && g.GetComponent<T>() != null).GetComponent<T>();
-
-    static System.Collections.Generic.IEnumerable<GameObject> hijos(GameObject g) =>
-        g.transform.Cast<Transform>().SelectMany(t => hijos(t.gameObject).Prepend(t.gameObject));
+    public static T de<T>(string objeto) => Motor.Raices.SelectMany(Consola.componentes).OfType<T>()
+        .First(c => (c as Component).gameObject.name == objeto);
 
     public static string texto(string objeto) => de<UnityEngine.UI.Text>(objeto).text;
     public static inicialScript init => de<inicialScript>("botonCamHall");
@@ -112,14 +109,7 @@ public class Juego : IDisposable
         escribir("botonCamHall.pulsarStart", "esperar 2");
     }
 
-    public static quesitoScript bajoElIndicador
-    {
-        get
-        {
-            quesitoScript[] quesos = init.indicador.quesos;
-            return quesos[(int)(((-init.ruleta.transform.eulerAngles.z % 360) + 360) % 360 * quesos.Length / 360) % quesos.Length];
-        }
-    }
+    public static quesitoScript bajoElIndicador => init.indicador.quesos[init.ruleta.GetComponent<sensorScript>().actual];
 
     // Turns the wheel so that a segment of that type, not the last one, stops under the pointer.
     public void girarA(quesitoScript.TiposQueso tipo)
