@@ -2,11 +2,13 @@
 // prints what changed on screen.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,6 +16,10 @@ using UnityEngine.UI;
 public class Consola
 {
     public const float PASO = 0.02f;
+    // Frames follow the real clock, as in the engine; the tests turn it off to run them without waiting
+    public static bool relojReal = true;
+    Stopwatch reloj = Stopwatch.StartNew();
+    double jugado;
     TextWriter salida;
     Dictionary<Component, string> mostrado = new Dictionary<Component, string>();
     string tablero = "";
@@ -41,6 +47,11 @@ public class Consola
         {
             // A trailing space after the member gives an empty value
             linea = linea.TrimStart().TrimEnd('\r', '\n');
+            // The frames the engine ran while the player typed
+            while (relojReal && jugado + PASO <= reloj.Elapsed.TotalSeconds)
+            {
+                paso();
+            }
             if (linea.StartsWith("esperar "))
             {
                 correr(float.Parse(linea.Substring(8), CultureInfo.InvariantCulture));
@@ -52,7 +63,7 @@ public class Consola
             // Frames until no request or coroutine is pending
             for (int quietos = 0, n = 0; quietos < 5 && n < 3000; n++)
             {
-                Motor.paso(PASO);
+                paso();
                 quietos = Motor.pendiente ? 0 : quietos + 1;
             }
         }
@@ -64,12 +75,24 @@ public class Consola
         return !Application.salir;
     }
 
-    public static void correr(float segundos)
+    void correr(float segundos)
     {
         for (float t = 0; t < segundos; t += PASO)
         {
-            Motor.paso(PASO);
+            paso();
         }
+    }
+
+    // One frame, not before its time has come
+    void paso()
+    {
+        double falta = jugado + PASO - reloj.Elapsed.TotalSeconds;
+        if (relojReal && falta > 0)
+        {
+            Thread.Sleep(TimeSpan.FromSeconds(falta));
+        }
+        Motor.paso(PASO);
+        jugado += PASO;
     }
 
     public static IEnumerable<Component> componentes(GameObject g)

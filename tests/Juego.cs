@@ -26,6 +26,7 @@ public class Juego : IDisposable
         servidor = Servidor.iniciar(puerto);
         url = "http://127.0.0.1:" + puerto;
         Console.SetOut(salida);
+        Consola.relojReal = false;
         reiniciar();
     }
 

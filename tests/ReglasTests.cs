@@ -48,4 +48,19 @@ public class ReglasTests
         Assert.Equal("250.00", filaScript.calcularPuntos(1, 240, 1));
         Assert.Equal("125.82", filaScript.calcularPuntos(2, 900, 4));
     }
+
+    // The start's frames follow the real clock: none before its time, and those due while the player typed run at the next line
+    [Fact]
+    public void framesAlRelojReal()
+    {
+        using Juego j = new Juego();
+        Consola.relojReal = true;
+        j.reiniciar();
+        System.Diagnostics.Stopwatch reloj = System.Diagnostics.Stopwatch.StartNew();
+        j.escribir("esperar 1");
+        Assert.True(reloj.Elapsed.TotalSeconds >= 1);
+        System.Threading.Thread.Sleep(1000);
+        j.escribir("");
+        Assert.True(Time.time >= 2);
+    }
 }
