@@ -40,7 +40,7 @@ public class botonGenericScript : MonoBehaviour
                 transform.localPosition = new Vector3(posOrigBoton.x, posOrigBoton.y,
                     animacionBajadaCantidad * animacionBajadaTiempoActual / animacionBajadaTiempo);
             }
-            else if (animacionBajadaTiempoActual > animacionBajadaTiempo)
+            else
             {
                 // A timed press goes down once and then rises on its own. A plain press stays held
                 // down until activarCarga toggles it back.

@@ -7,9 +7,9 @@ public class celdaScript : MonoBehaviour
     //Esto hay que desactivarlo en el prefab en el que esté asignado, preferiblemente en la celda original o solo en animación
     public TMPro.TMP_Text letraText;
 
-    public static string ALFABETO_REGEX = "[A-zñ]";
+    public static string ALFABETO_REGEX = "[A-Zñ]";
 
-    public static string NO_ALFABETO_REGEX = "[^A-zñ]";
+    public static string NO_ALFABETO_REGEX = "[^A-Zñ]";
 
     /// <summary>
     /// Cell states: DESACTIVADO is an empty cell, ENBLANCO a hidden letter, ADIVINADO guessed,

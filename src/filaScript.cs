@@ -203,7 +203,7 @@ public class filaScript : MonoBehaviour
 
     public static System.TimeSpan calcularTiempoTrascurrido(string tiempoIni)
     {
-        return calcularTiempoTrascurrido(tiempoIni, System.DateTime.Now.ToString(hallScript.FORMATO_FECHA));
+        return calcularTiempoTrascurrido(tiempoIni, System.DateTime.Now.ToString(hallScript.FORMATO_FECHA, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public static System.TimeSpan calcularTiempoTrascurrido(string tiempoIni, string tiempoFin)

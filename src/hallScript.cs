@@ -244,7 +244,7 @@ public class hallScript : NetworkBehaviour
             }
         }
         init.TiempoPanel = (System.DateTime.Now - di).TotalSeconds;
-        form.AddField("tiempo_inicio", di.ToString(FORMATO_FECHA));
+        form.AddField("tiempo_inicio", di.ToString(FORMATO_FECHA, System.Globalization.CultureInfo.InvariantCulture));
         if (modoGuardado > 0)
         {
             form.AddField("vocales_adivinadas", init.panel.vocalesAdivinadas);
@@ -264,7 +264,7 @@ public class hallScript : NetworkBehaviour
             if (modoGuardado == 2)
             {
                 form.AddField("companeros", companeros.ToString());
-                form.AddField("tiempo_fin", System.DateTime.Now.ToString(FORMATO_FECHA));
+                form.AddField("tiempo_fin", System.DateTime.Now.ToString(FORMATO_FECHA, System.Globalization.CultureInfo.InvariantCulture));
                 if (companeros.ToString().Contains(init.usuarioName))
                 {
                     form.AddField("puntos_tiempo", "-1");
@@ -290,6 +290,7 @@ public class hallScript : NetworkBehaviour
             if (www.error != null)
             {
                 chats.AppendLine("<color=#FF0000>Error registrando la partida, reintentando...</color>");
+                yield return new WaitForSeconds(5);
                 StartCoroutine(registrarPartida(modoGuardado, filaAlmacenar, obtenerPartidasTb));
             }
             else if (obtenerPartidasTb)

@@ -174,7 +174,7 @@ public class loginScript : MonoBehaviour
                 data.Insert(0, nuevo);
                 contFavs++;
             }
-            else if (usuFavoritos.Contains(usu[0] + ","))
+            else if (("," + usuFavoritos).Contains("," + usu[0] + ","))
             {
                 nuevo = new Dropdown.OptionData(texto, this.favoritoImagen);
                 
@@ -272,8 +272,8 @@ public class loginScript : MonoBehaviour
         }
         else if (this.pulsadoRecuperacion == 1)
         {
-            // Cambiar la contraseña del usuario en la BBDD si las dos introducidas coinciden
-            if (this.passwordField.text.Equals(this.usuarioField.text))
+            // Cambiar la contraseña del usuario en la BBDD si las dos introducidas coinciden y tienen el tamaño mínimo
+            if (this.passwordField.text.Equals(this.usuarioField.text) && this.passwordField.text.Length >= loginScript.minimoContrasena)
             {
                 this.estadoTexto.color = Color.black;
                 this.estadoTexto.text = "Cambio de contraseña correcto";
@@ -283,7 +283,7 @@ public class loginScript : MonoBehaviour
             else
             {
                 this.estadoTexto.color = new Color(0.75f, 0f, 0f);
-                this.estadoTexto.text = "Contraseñas introducidas no coinciden";
+                this.estadoTexto.text = "Contraseñas introducidas no coinciden o es inferior a " + loginScript.minimoContrasena + " caracteres";
             }
 
             this.passwordLabel.text = "Contraseña:";
@@ -754,7 +754,7 @@ public class loginScript : MonoBehaviour
             }
             else
             {
-                usuFavoritos = usuFavoritos.Replace(usuSelecc + ",", "");
+                usuFavoritos = ("," + usuFavoritos).Replace("," + usuSelecc + ",", ",").Substring(1);
                 this.usuarioDropdown.options[this.usuarioDropdown.value].image = null;
             }
 
@@ -1209,6 +1209,9 @@ public class loginScript : MonoBehaviour
         {
             this.estadoPP.color = new Color(0.75f, 0f, 0f);
             this.estadoPP.text = "Error registrando el panel";
+
+            this.registrarPPButton.interactable = true;
+            this.entrarPPButton.interactable = true;
         }
         else
         {

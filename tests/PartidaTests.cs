@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using static Juego;
@@ -90,7 +91,12 @@ public class PartidaTests
         j.girarA(Tipo.MasConsonante);
         j.girarA(Tipo.MasVocal);
         Assert.Equal(Tipo.MasConsonante, init.indicador.quesos[5].TipoQueso);
+        // With the web service refusing, the record is retried a few times and lands once it answers
+        j.servidor.secreto = "otra";
         j.girarA(Tipo.Comodin);
+        Assert.InRange(Regex.Matches(de<hallScript>("hall").chats.ToString(), "Error registrando la partida").Count, 1, 15);
+        j.servidor.secreto = loginScript.secretoKey;
+        j.escribir("esperar 6");
         Assert.Equal("SOL", tablero.Substring(0, 3));
         Assert.False(init.botonCarga.Habilitado);
         string reloj = de<TMPro.TMP_Text>("textoTiempo").text;
