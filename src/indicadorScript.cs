@@ -4,20 +4,20 @@ using UnityEngine;
 //Script para calcular la puntuación (el peso de cada letra) y detectar el comodín
 public class indicadorScript : MonoBehaviour
 {
-    public float torqueMinParada; //listo
-    public string defaultTexto; //listo
-    public TMPro.TMP_Text textoDeteccion; //listo
-    public Rigidbody ruletaBody; //listo
+    public float torqueMinParada;
+    public string defaultTexto;
+    public TMPro.TMP_Text textoDeteccion;
+    public Rigidbody ruletaBody;
 
-    private List<quesitoScript> quesosRandom = new List<quesitoScript>(); //listo
-    quesitoScript quesoDetectado; //listo
+    private List<quesitoScript> quesosRandom = new List<quesitoScript>();
+    quesitoScript quesoDetectado;
 
-    GameObject quesoPrevio; //listo
-    bool primeraVez = true; //listo
-    public quesitoScript[] quesos; //listo
+    GameObject quesoPrevio;
+    bool primeraVez = true;
+    public quesitoScript[] quesos;
 
-    public bool detectadoFirst = false; //listo
-    public botonScript botonGirar; //listo
+    public bool detectadoFirst = false;
+    public botonScript botonGirar;
     public float tiempoNextTurnMax;
     private float tiempoNextTurnActual = -1; //-1 para no iniciar el temporizador
     public inicialScript init;
