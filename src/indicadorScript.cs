@@ -159,10 +159,10 @@ public class indicadorScript : MonoBehaviour
         string r = "";
         for(int i = 0; i < quesosRandom.Count; i++)
         {
-            int mater = 6;
+            int tiposPosibles = 6;
             if(init.wildB.Value > 0)
             {
-                mater = 4;
+                tiposPosibles = 4;
             }
 
             int numeRando;
@@ -171,13 +171,13 @@ public class indicadorScript : MonoBehaviour
             {
                 do
                 {
-                    numeRando = Random.Range(0, mater);        
+                    numeRando = Random.Range(0, tiposPosibles);        
                 }
                 while(numeRando == init.panel.vocalesOConsonantesAdivinadas);
             }
             else
             {
-                numeRando = Random.Range(0, mater);
+                numeRando = Random.Range(0, tiposPosibles);
             }
 
             r += numeRando;
