@@ -222,7 +222,7 @@ public class hallScript : NetworkBehaviour
     {
         WWWForm form = new WWWForm();
         form.AddField("secretoKey", loginScript.secretoKey);
-        form.AddField("modoGuardado", (int)modoGuardado);
+        form.AddField("modoGuardado", modoGuardado);
         form.AddField("usuario_panel", creadorPanel);
         form.AddField("panel_ID", panelID);
         form.AddField("usuario_main", init.usuarioName);
