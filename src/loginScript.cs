@@ -451,10 +451,10 @@ public class loginScript : MonoBehaviour
                 else
                 {
                     string hashBD = usuBD[1];
-                    string hashPadreIntroducido = CreateHash(this.passwordField.text, usuBD[2]);
+                    string hashIntroducido = CreateHash(this.passwordField.text, usuBD[2]);
 
                     // Comparar los hashes
-                    if (hashBD.Equals(hashPadreIntroducido))
+                    if (hashBD.Equals(hashIntroducido))
                     {
                         this.init.usuarioName = usuBD[0];
 
@@ -516,7 +516,7 @@ public class loginScript : MonoBehaviour
     /* El código de recuperación son 6 caracteres del hash de la contraseña guardado en la BBDD, empezando en la posición 2
      * y saltando de tantos en tantos como el primer número de {5, 3, 2, 1} que divide al día del mes actual
      * */
-    private static string calcularRecuperacion(string password) {
+    private static string calcularRecuperacion(string hash) {
         short[] multi = new short[] { 5,3,2,1 };
         int today = DateTime.Today.Day;
         short multipli = 0;
@@ -532,7 +532,7 @@ public class loginScript : MonoBehaviour
         string code = "";
         for (short x = 0; x < 6; x++)
         {
-            code += password.Substring(2 + x * multipli, 1);
+            code += hash.Substring(2 + x * multipli, 1);
         }
         return code;
     }
@@ -923,14 +923,14 @@ public class loginScript : MonoBehaviour
         string email = this.usuarioField.text;
 
         byte[] salt = CreateSalt();
-        string password = CreateHash(this.passwordField.text, salt);
+        string hash = CreateHash(this.passwordField.text, salt);
         string saltBase64 = Base64Encode(salt);
 
 
         WWWForm form = new WWWForm();
         form.AddField("secretoKey", loginScript.secretoKey);
         form.AddField("usuario", this.init.usuarioName);
-        form.AddField("hash", password);
+        form.AddField("hash", hash);
         form.AddField("salt", saltBase64);
         form.AddField("email", email);
 
