@@ -1215,7 +1215,7 @@ public class loginScript : MonoBehaviour
         }
         else
         {
-            if(fullReset == true)
+            if(fullReset)
             {
                 // Si ha cambiado el panel, se resetean las partidas antes de cargarlo
                 StartCoroutine(this.resetearPartidas(this.UsuarioPanel, this.IDPanel, true));
