@@ -773,9 +773,9 @@ public class loginScript : MonoBehaviour
         // Comprobar que si no está vacía el ID y se intenta crear nuevo panel, que cumpla las condiciones de formato
         if (!this.panelIDRegistrarPPField.text.Equals(""))
         {
-            Regex forbidden = new Regex(NUMEROS_PERMITIDOS, RegexOptions.IgnoreCase);
-            Match forbiddenMatch = forbidden.Match(this.panelIDRegistrarPPField.text);
-            if (!forbiddenMatch.Success || (forbiddenMatch.Success && this.panelIDRegistrarPPField.text.Substring(this.panelIDRegistrarPPField.text.IndexOf('-')).Equals("-00")))
+            Regex permitidos = new Regex(NUMEROS_PERMITIDOS, RegexOptions.IgnoreCase);
+            Match permitidosMatch = permitidos.Match(this.panelIDRegistrarPPField.text);
+            if (!permitidosMatch.Success || (permitidosMatch.Success && this.panelIDRegistrarPPField.text.Substring(this.panelIDRegistrarPPField.text.IndexOf('-')).Equals("-00")))
             {
                 this.estadoPP.color = new Color(0.75f, 0f, 0f);
                 this.estadoPP.text = "ID del panel a registrar no sigue el formato de hasta 8 números + guión + 2 números mayores o iguales que '01'";
