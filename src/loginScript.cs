@@ -633,28 +633,28 @@ public class loginScript : MonoBehaviour
                 }
                 else
                 {
-                    string[] panelReescrbir = null;
+                    string[] panelReescribir = null;
                     for (int x = 0; x < this.paneles.Length; x++)
                     {
                         string[] pan = this.paneles[x];
                         if (pan[1].Equals(this.init.usuarioName) && pan[0].Equals(this.panelIDRegistrarPPField.text))
                         {
-                            panelReescrbir = pan;
+                            panelReescribir = pan;
                             break;
                         }
                     }
 
                     this.IDPanel = this.panelIDRegistrarPPField.text;
 
-                    if (panelReescrbir != null)
+                    if (panelReescribir != null)
                     {
                         this.estadoPP.color = new Color(1f, 0.54f, 0f);
                         this.estadoPP.text = "Ya existe panel con ese código. Click OK para sobreescribir, cambia el Código para hacer otro panel o deja en blanco el Panel para borrarlo";
-                        this.pistaPPField.text = panelReescrbir[2].Substring("Pista: ".Length);
-                        this.panelPPField.text = panelReescrbir[3];
-                        this.panel = panelReescrbir[3];
+                        this.pistaPPField.text = panelReescribir[2].Substring("Pista: ".Length);
+                        this.panelPPField.text = panelReescribir[3];
+                        this.panel = panelReescribir[3];
 
-                        if (panelReescrbir[4].Equals("1"))
+                        if (panelReescribir[4].Equals("1"))
                         {
                             this.visibilidadToggle.isOn = true;
                         }
